@@ -85,10 +85,10 @@ namespace SiriusWM5 {
 			// Path to this exe 
 			Module [] arrModules = Assembly.GetExecutingAssembly().GetModules();
 			string sPath = Path.GetDirectoryName(arrModules[0].FullyQualifiedName);
-			// A trailing backslash lets a file name be appended directly; an empty path stays
-			// empty.
-			if ((sPath != "") && (sPath[sPath.Length - 1] != '\\')) {
-				sPath += "\\";
+			// A trailing directory separator lets a file name be appended directly; an empty path
+			// stays empty.
+			if ((sPath != "") && (sPath[sPath.Length - 1] != Path.DirectorySeparatorChar)) {
+				sPath += Path.DirectorySeparatorChar;
 			}
 			return sPath;
 		}

@@ -376,6 +376,19 @@ namespace SiriusWM5
 
 			return strName;
 		}
+
+		private void UpdateCookie(string strName, string strValue)
+		{
+			for (int i = 0; i < colCookies.Count; i++)
+			{
+				if ((string)((DictionaryEntry)(colCookies[i])).Key == strName)
+				{
+					colCookies[i] = new DictionaryEntry(strName, strValue);
+					return;
+				}
+			}
+			colCookies.Add(new DictionaryEntry(strName, strValue));
+		}
 		
 		private void PrepConnection()
 		{
@@ -822,8 +835,8 @@ namespace SiriusWM5
 		{
 			Module[] m = Assembly.GetExecutingAssembly().GetModules();
 			string strFinal = Path.GetDirectoryName(m[0].FullyQualifiedName);
-			if (strFinal != "" && strFinal[strFinal.Length-1] != '\\')
-				strFinal += '\\';
+			if (strFinal != "" && strFinal[strFinal.Length-1] != Path.DirectorySeparatorChar)
+				strFinal += Path.DirectorySeparatorChar;
 			return strFinal;
 		}
 
@@ -1033,8 +1046,8 @@ namespace SiriusWM5
 			int intTemp = 0;
 			int intTempWidth = 0;
 
-			intTemp = Height;
-			intTempWidth = Width;
+			intTemp = ClientSize.Height;
+			intTempWidth = ClientSize.Width;
 
 			lvChannels.Width = intTempWidth - lvChannels.Left*2;
 			lblPrep.Width = intTempWidth - lblPrep.Left*2;
@@ -1045,7 +1058,7 @@ namespace SiriusWM5
 
 			pbChannel.Top = pbChannel.Left;
 			lvChannels.Top = pbChannel.Top + pbChannel.Height + pbChannel.Left;
-			lblPrep.Top = Height - lblPrep.Height - 1;
+			lblPrep.Top = ClientSize.Height - lblPrep.Height - 1;
 
 			try
 			{
