@@ -18,6 +18,7 @@ namespace SiriusWM5
 
 			#region class ProcessInfo
 
+			[StructLayout(LayoutKind.Sequential)]
 			public class ProcessInfo
 			{
 				public int Process;

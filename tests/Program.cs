@@ -19,6 +19,23 @@ namespace SiriusWM5.Tests
 	{
 		const BindingFlags cFlags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 		static BlockingCollection<Action> colWork;
+		static SiriusStub.SiriusServer server;
+
+		/// <summary>
+		/// The one stand-in server of the test run, serving the data files copied beside the tests.
+		/// </summary>
+		public static SiriusStub.SiriusServer Server
+		{
+			get
+			{
+				if (server == null)
+				{
+					server = new SiriusStub.SiriusServer(AppPath(string.Empty));
+					server.Start();
+				}
+				return server;
+			}
+		}
 
 		/// <summary>
 		/// Runs a test's body on the one thread that owns every form, as the program's own
@@ -112,7 +129,7 @@ namespace SiriusWM5.Tests
 		/// <summary>
 		/// Answers the next modal form of type T from Application.Idle.
 		/// </summary>
-		public static void OnDialog<T>(Action<T> actAnswer) where T : Form
+		public static EventHandler OnDialog<T>(Action<T> actAnswer) where T : Form
 		{
 			EventHandler ehIdle = null;
 			ehIdle = delegate
@@ -128,6 +145,7 @@ namespace SiriusWM5.Tests
 				}
 			};
 			Application.Idle += ehIdle;
+			return ehIdle;
 		}
 	}
 }
