@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -113,6 +115,31 @@ namespace SiriusWM5.Tests
 				frmMain f = Connect(false, "listener", "secret", 2, false, true, true);
 				Assert.Equal("Select", Menu(f));
 				Assert.Equal("http://127.0.0.1/live/sixtiesonsix?bitrate=low", Program.Call(f, "PrepareStream", "listener", "secret", "subscriber"));
+				f.Dispose();
+			});
+		}
+
+		[Fact]
+		public void SongInfoShowsThePlayingChannelsTitleThenArtist()
+		{
+			Program.OnUI(delegate
+			{
+				string[] arrLine = File.ReadAllLines(Program.AppPath("nowplaying.txt")).First(l => l.StartsWith("6|")).Split('|');
+				frmMain f = Connect(false, "listener", "secret", 2, false, false, true);
+				Program.Call(f, "GetChanInfo");
+				Assert.Equal(arrLine[1], Program.Get(f, "strArtist"));
+				Assert.Equal(arrLine[2], Program.Get(f, "strTitle"));
+
+				Program.Set(f, "intChannelPlaying", 1);
+				Program.Call(f, "GetChanInfo");
+				Assert.Equal("Fetching Artist...", Program.Get(f, "strArtist"));
+				Assert.Equal("Fetching Title...", Program.Get(f, "strTitle"));
+
+				Program.Set(f, "intChannelPlaying", 2);
+				Program.Handle(f, "tmrInfo_Tick");
+				Assert.Equal(arrLine[2], Status(f));
+				Program.Handle(f, "tmrInfo_Tick");
+				Assert.Equal(arrLine[1], Status(f));
 				f.Dispose();
 			});
 		}

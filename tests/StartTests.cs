@@ -24,6 +24,7 @@ namespace SiriusWM5.Tests
 				Assert.True((bool)Program.Get(f, "bolInfo"));
 				Assert.True(((PictureBox)Program.Get(f, "pbCanada")).Visible);
 				Assert.False(((PictureBox)Program.Get(f, "pbUSA")).Visible);
+				Assert.True(((Label)Program.Get(f, "lblPrep")).Bottom <= f.ClientSize.Height);
 				f.Dispose();
 			});
 		}
