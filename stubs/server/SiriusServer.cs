@@ -76,6 +76,7 @@ namespace SiriusStub
 		void Serve(object objClient)
 		{
 			using (TcpClient tcpClient = (TcpClient)objClient)
+			try
 			{
 				NetworkStream nsClient = tcpClient.GetStream();
 				string strHead = string.Empty;
@@ -110,6 +111,10 @@ namespace SiriusStub
 				nsClient.Write(arrHead, 0, arrHead.Length);
 				nsClient.Write(arrBody, 0, arrBody.Length);
 				tcpClient.Client.Shutdown(SocketShutdown.Send);
+			}
+			catch (IOException)
+			{
+				// The client closed first, as PrepConnection may without reading the page.
 			}
 		}
 
