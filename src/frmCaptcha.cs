@@ -20,7 +20,9 @@ namespace SiriusWM5 {
 		}
 
 		protected override void Dispose(bool disposing) {
-
+			if (disposing && (pbCaptcha.Image != null)) {
+				pbCaptcha.Image.Dispose();
+			}
 			base.Dispose (disposing);
 		}
 

@@ -473,6 +473,7 @@ namespace SiriusWM5
 			{
 				if (!sockSirServer.Poll(10000000, SelectMode.SelectRead))
 				{
+					sockSirServer.Close();
 					return string.Empty;
 				}
 				else if (sockSirServer.Available < 1)
@@ -535,7 +536,7 @@ namespace SiriusWM5
 			int intHtmlPos = strResponse.IndexOf(cNewLine + cNewLine);
 			if (intHtmlPos >= 0)
 			{
-				strResponse = strResponse.Substring(intHtmlPos + 1);
+				strResponse = strResponse.Substring(intHtmlPos + 4);
 			}
 			#endregion
 
@@ -585,6 +586,7 @@ namespace SiriusWM5
 			{
 				if (!sockChanServer.Poll(10000000, SelectMode.SelectRead))
 				{
+					sockChanServer.Close();
 					return string.Empty;
 				}
 				else if (sockChanServer.Available < 1)
@@ -612,7 +614,7 @@ namespace SiriusWM5
 			int intHtmlPos = strResponse.IndexOf(cNewLine + cNewLine);
 			if (intHtmlPos >= 0)
 			{
-				strResponse = strResponse.Substring(intHtmlPos + 1);
+				strResponse = strResponse.Substring(intHtmlPos + 4);
 			}
 			#endregion
 
@@ -916,6 +918,14 @@ namespace SiriusWM5
 					strPass = streamReader.ReadLine();
 					try
 					{
+						// The password is kept protected for this user; a file from before holds it plain.
+						strPass = Encoding.UTF8.GetString(System.Security.Cryptography.ProtectedData.Unprotect(Convert.FromBase64String(strPass), null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
+					}
+					catch
+					{
+					}
+					try
+					{
 						intChannel = int.Parse(streamReader.ReadLine());
 						bolTCPMP = Boolean.Parse(streamReader.ReadLine());
 						bolMemCard = Boolean.Parse(streamReader.ReadLine());
@@ -961,6 +971,7 @@ namespace SiriusWM5
 			Refresh();
 
 			lvChannels.Enabled = false;
+			mnuConnect.Enabled = false;
 
 			Status("Requesting Stream... ");
 			strcategory = ChannelInfo[0, intChannel];
@@ -989,6 +1000,7 @@ namespace SiriusWM5
 			}
 
 			lvChannels.Enabled = true;
+			mnuConnect.Enabled = true;
 			if (strResponse.Length == 0)
 			{
 				bolloggedin = false;
@@ -1127,6 +1139,7 @@ namespace SiriusWM5
 			bolInfo = f.Info;
 			bolCDQ = f.CDQ;
 			bolCanada = f.Canada;
+			arrSiriusServerIP = null;	// resolved again, as the server may have changed
 			f.Dispose();
 			SaveSettings();
 			if (bolCanada)
@@ -1151,7 +1164,7 @@ namespace SiriusWM5
 				StringBuilder write = new StringBuilder();
 				write.Append(bolGuest+"\n");
 				write.Append(strUser +"\n");
-				write.Append(strPass +"\n");
+				write.Append(Convert.ToBase64String(System.Security.Cryptography.ProtectedData.Protect(Encoding.UTF8.GetBytes(strPass ?? string.Empty), null, System.Security.Cryptography.DataProtectionScope.CurrentUser)) +"\n");
 				write.Append(intChannel +"\n");
 				write.Append(bolTCPMP +"\n");
 				write.Append(bolMemCard +"\n");

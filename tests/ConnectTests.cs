@@ -9,6 +9,7 @@ namespace SiriusWM5.Tests
 	public class ConnectTests
 	{
 		const string cstrSettings = "{0}\n{1}\n{2}\n{3}\nFalse\nFalse\nFalse\n{4}\n{5}";
+		static System.Drawing.Image imgCaptcha;	// the captcha the last Connect showed
 
 		/// <summary>
 		/// Starts frmMain with these settings and Connects, answering the captcha with the
@@ -20,6 +21,7 @@ namespace SiriusWM5.Tests
 			frmMain f = Program.Start(string.Format(cstrSettings, bolGuest, strUser, strPass, intChannel, bolCDQ, bolCanada));
 			Program.OnDialog<frmCaptcha>(delegate(frmCaptcha fc)
 			{
+				imgCaptcha = ((PictureBox)Program.Get(fc, "pbCaptcha")).Image;
 				((TextBox)Program.Get(fc, "txtCaptcha")).Text = bolRightCode ? server.LastCaptcha : "WRONG";
 				Program.Handle(fc, "mnuOK_Click");
 			});
@@ -44,6 +46,7 @@ namespace SiriusWM5.Tests
 			{
 				frmMain f = Connect(false, "listener", "secret", 1, false, false, true);
 				Assert.Equal("Select", Menu(f));
+				Assert.Throws<ArgumentException>(() => imgCaptcha.Width);
 				Assert.Equal("http://127.0.0.1/live/fiftiesonfive?bitrate=low", Program.Call(f, "PrepareStream", "listener", "secret", "subscriber"));
 
 				bool bolCaptcha = false;
@@ -108,13 +111,22 @@ namespace SiriusWM5.Tests
 		}
 
 		[Fact]
-		public void CanadaConnectsThroughTheCanadianServer()
+		public void CanadaConnectsThroughTheCanadianServerUntilSwitchedOff()
 		{
 			Program.OnUI(delegate
 			{
 				frmMain f = Connect(false, "listener", "secret", 2, false, true, true);
 				Assert.Equal("Select", Menu(f));
 				Assert.Equal("http://127.0.0.1/live/sixtiesonsix?bitrate=low", Program.Call(f, "PrepareStream", "listener", "secret", "subscriber"));
+
+				Program.OnDialog<frmSettings>(delegate(frmSettings fs)
+				{
+					Program.Click((CheckBox)Program.Get(fs, "chkCanada"));
+					Program.Handle(fs, "mnuSettings_Save_Click");
+				});
+				Program.Handle(f, "mnuFile_Settings_Click");
+				Program.Handle(f, "mnuConnect_Click");
+				Assert.Equal("Select", Menu(f));
 				f.Dispose();
 			});
 		}

@@ -54,11 +54,15 @@ namespace SiriusWM5.Tests
 				Program.Handle(f, "mnuFile_Settings_Click");
 				Assert.True(((PictureBox)Program.Get(f, "pbCanada")).Visible);
 				f.Close();
-				Assert.Equal("False\nlistener\nsecret\n0\nTrue\nTrue\nFalse\nFalse\nTrue", File.ReadAllText(Program.AppPath("Settings.sav")));
+				string[] arrSaved = File.ReadAllText(Program.AppPath("Settings.sav")).Split('\n');
+				Assert.DoesNotContain("secret", arrSaved[2]);
+				arrSaved[2] = "password";
+				Assert.Equal("False\nlistener\npassword\n0\nTrue\nTrue\nFalse\nFalse\nTrue", string.Join("\n", arrSaved));
 
 				f = new frmMain();
 				f.Show();
 				Assert.Equal("listener", Program.Get(f, "strUser"));
+				Assert.Equal("secret", Program.Get(f, "strPass"));
 				Assert.True((bool)Program.Get(f, "bolMemCard"));
 				Assert.True((bool)Program.Get(f, "bolCanada"));
 				f.Dispose();

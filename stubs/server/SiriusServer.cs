@@ -1,6 +1,7 @@
 // Stand-in for the Sirius web servers (www.sirius.com, mp.siriuscanada.ca), their stream host
 // and the now-playing page (www.itsonsirius.net), which no longer exist: one HTTP server on
-// 127.0.0.1 port 80, routed by Host and path; stubs/hosts points those names here. Accounts
+// port 80, routed by Host and path, that answers mp.siriuscanada.ca on 127.0.0.2 alone and the
+// other names on 127.0.0.1 alone; stubs/hosts points those names there. Accounts
 // come from accounts.txt, now-playing lines from nowplaying.txt, both read at each request.
 using System;
 using System.Collections;
@@ -24,7 +25,7 @@ namespace SiriusStub
 		const string cstrStreamHost = "stream.sirius.net";
 		const string cstrRefused = "<html><body>Your session has expired. Please log in again.</body></html>";
 		string strDataPath;
-		TcpListener tcpListener;
+		static readonly IPAddress ipCanada = IPAddress.Parse("127.0.0.2");
 		Random rndCodes = new Random();
 		Hashtable colCaptchas = Hashtable.Synchronized(new Hashtable());	// captchaID -> code
 		Hashtable colSessions = Hashtable.Synchronized(new Hashtable());	// JSESSIONID -> Session
@@ -57,18 +58,21 @@ namespace SiriusStub
 
 		public void Start()
 		{
-			tcpListener = new TcpListener(IPAddress.Loopback, 80);
-			tcpListener.Start();
-			Thread thrListen = new Thread(Listen);
-			thrListen.IsBackground = true;
-			thrListen.Start();
+			foreach (IPAddress ipServer in new IPAddress[] { IPAddress.Loopback, ipCanada })
+			{
+				TcpListener tcpListener = new TcpListener(ipServer, 80);
+				tcpListener.Start();
+				Thread thrListen = new Thread(Listen);
+				thrListen.IsBackground = true;
+				thrListen.Start(tcpListener);
+			}
 		}
 
-		void Listen()
+		void Listen(object objListener)
 		{
 			while (true)
 			{
-				ThreadPool.QueueUserWorkItem(Serve, tcpListener.AcceptTcpClient());
+				ThreadPool.QueueUserWorkItem(Serve, ((TcpListener)objListener).AcceptTcpClient());
 			}
 		}
 
@@ -99,7 +103,8 @@ namespace SiriusStub
 				string strHost = ((string)colHeaders["Host"] ?? string.Empty).Split(':')[0];
 				string strType = "text/html";
 				string strCookie = null;
-				byte[] arrBody = Route(strHost, strTarget, (string)colHeaders["Cookie"], ref strType, ref strCookie);
+				bool bolCanadian = ((IPEndPoint)tcpClient.Client.LocalEndPoint).Address.Equals(ipCanada);
+				byte[] arrBody = ((strHost == cstrSiriusCanada) == bolCanadian) ? Route(strHost, strTarget, (string)colHeaders["Cookie"], ref strType, ref strCookie) : null;
 				string strReply = (arrBody == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK") + "\r\n";
 				arrBody = arrBody ?? Encoding.ASCII.GetBytes("<html><body>Not found</body></html>");
 				strReply += "Content-Type: " + strType + "\r\nContent-Length: " + arrBody.Length + "\r\nConnection: close\r\n";
