@@ -364,18 +364,18 @@ namespace SiriusWM5
 
 		private string GetCookies()
 		{
-			string strName = string.Empty;
+			string strCookies = string.Empty;
 			for (int i = 0; i < colCookies.Count; i++)
 			{
 				deCookie = (DictionaryEntry)(colCookies[i]);
-				strName = strName 
+				strCookies = strCookies 
 							+ deCookie.Key
 							+ "="
 							+ deCookie.Value
 							+ ";";
 			}
 
-			return strName;
+			return strCookies;
 		}
 
 		private void UpdateCookie(string strName, string strValue)
