@@ -866,7 +866,6 @@ namespace SiriusWM5
 			try
 			{
 				Assembly asm = Assembly.GetExecutingAssembly();
-				Module[] m = asm.GetModules();
 				lblVer.Text = "v " + asm.GetName().Version.ToString();
 			}
 			catch
