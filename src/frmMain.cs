@@ -1186,13 +1186,13 @@ namespace SiriusWM5
 				string strResp;
 
 				strResp = ChanServerRequest();
-				strArtist = strResp.Substring(strResp.IndexOf("id='artist" + ChannelInfo[3,intChannelPlaying].ToString() + "'>"));
-				strArtist = strArtist.Substring(12 + ChannelInfo[3,intChannelPlaying].ToString().Length, strArtist.IndexOf("</div>"));
-				strArtist = strArtist.Substring(0, strArtist.Length - (12 + ChannelInfo[3,intChannelPlaying].ToString().Length)).Trim();		 
+				strArtist = strResp.Substring(strResp.IndexOf("id='artist" + ChannelInfo[3,intChannelPlaying] + "'>"));
+				strArtist = strArtist.Substring(12 + ChannelInfo[3,intChannelPlaying].Length, strArtist.IndexOf("</div>"));
+				strArtist = strArtist.Substring(0, strArtist.Length - (12 + ChannelInfo[3,intChannelPlaying].Length)).Trim();		 
 
-				strTitle = strResp.Substring(strResp.IndexOf("id='song" + ChannelInfo[3,intChannelPlaying].ToString() + "'>"));
-				strTitle = strTitle.Substring(10 + ChannelInfo[3,intChannelPlaying].ToString().Length, strTitle.IndexOf("</div>"));
-				strTitle = strTitle.Substring(0, strTitle.Length - (10 + ChannelInfo[3,intChannelPlaying].ToString().Length)).Trim();		 
+				strTitle = strResp.Substring(strResp.IndexOf("id='song" + ChannelInfo[3,intChannelPlaying] + "'>"));
+				strTitle = strTitle.Substring(10 + ChannelInfo[3,intChannelPlaying].Length, strTitle.IndexOf("</div>"));
+				strTitle = strTitle.Substring(0, strTitle.Length - (10 + ChannelInfo[3,intChannelPlaying].Length)).Trim();		 
 
 			}
 			catch
